@@ -1,5 +1,4 @@
 using Manina.Windows.Forms;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using SharpCompress;
 using SharpCompress.Archives;
 using SharpCompress.Archives.SevenZip;
@@ -45,6 +44,11 @@ namespace Manina.Windows.Forms
         /// Overwrite lets an extraction replace a leftover temp file of the same name.
         /// </summary>
         internal static ExtractionOptions scOptions = new ExtractionOptions() { Overwrite = true };
+        /// <summary>
+        /// Every archive is opened with these options, so the entry-name encoding that GetThumb
+        /// sets last stays in force for later opens.
+        /// </summary>
+        internal static ReaderOptions readerOptions = new ReaderOptions();
 
         /// <summary>
         /// Required designer variable.
@@ -144,7 +148,7 @@ namespace Manina.Windows.Forms
             BackgroundWorker worker = sender as BackgroundWorker;
             try
             {
-                mArchive = ArchiveFactory.Open(mItem.FilePath);
+                mArchive = ArchiveFactory.Open(mItem.FilePath, readerOptions);
                 // Solid archives are refused and reported through the result, not thrown.
                 if (mArchive.IsSolid)
                 {
@@ -191,16 +195,15 @@ namespace Manina.Windows.Forms
         /// <summary>
         /// Returns a thumbnail from the first image in key order and also descends into nested
         /// archives. It returns null for a solid archive or when no entry gives one. Each encoding
-        /// is set process-wide through ArchiveEncoding.Default, and that setting stays in force for
-        /// later opens.
+        /// is set in the shared readerOptions, and that setting stays in force for later opens.
         /// </summary>
         public static Image GetThumb(string archivePath)
         {
             Image thumb = null;
             foreach (Encoding encoding in encodings)
             {
-                ArchiveEncoding.Default = encoding;
-                IArchive archive = ArchiveFactory.Open(archivePath, null);
+                readerOptions.ArchiveEncoding.Default = encoding;
+                IArchive archive = ArchiveFactory.Open(archivePath, readerOptions);
                 if (archive.IsSolid)
                 {
                     return null;
@@ -248,7 +251,7 @@ namespace Manina.Windows.Forms
                             }
                         }
                         // A nested archive is searched recursively with the full encoding loop,
-                        // which resets ArchiveEncoding.Default again.
+                        // which resets the encoding of readerOptions again.
                         if (CheckExtension(key))
                         {
                             // extract an archive
@@ -302,7 +305,7 @@ namespace Manina.Windows.Forms
                     }
 
                     // mArchive is null after CloseEditor, so it is reopened here.
-                    if (this.mArchive == null) { this.mArchive = ArchiveFactory.Open(mItem.FilePath); }
+                    if (this.mArchive == null) { this.mArchive = ArchiveFactory.Open(mItem.FilePath, readerOptions); }
                     foreach (IArchiveEntry entry in mArchive.Entries)
                     {
                         if (!entry.IsDirectory && entry.Key == entryKey)

@@ -98,7 +98,8 @@ namespace Manina.Windows.Forms {
 
                         // Counts nesting across both bracket kinds alike, so "(a]" also closes. An
                         // unclosed group runs to the end of the name.
-                        for (int stackc = 1; stackc > 0 && p < on.Length; p++) {
+                        int stackc = 1;
+                        for (; stackc > 0 && p < on.Length; p++) {
                             switch (on[p]) {
                                 case '(':
                                 case '[':
@@ -111,9 +112,10 @@ namespace Manina.Windows.Forms {
                             }
                         }
 
-                        // Steps back so p sits on the closing bracket, or on the end of the name
-                        // when no bracket closed the group.
-                        p--;
+                        // Steps back so p sits on the closing bracket. When no bracket closed the
+                        // group, p stays at the end of the name, so the group keeps its last
+                        // character.
+                        if (stackc == 0) p--;
 
                         string refpart = on.Substring(p0, p - p0).Trim();
 

@@ -220,13 +220,11 @@ namespace Manina.Windows.Forms
                 mConfig = ConfigurationManager.OpenExeConfiguration(Application.ExecutablePath);
             }
 
-            // With keepOldValue, Add on an existing key appends the new value to the old one with
-            // a comma instead of replacing it.
-            if (!keepOldValue)
-            {
-                mConfig.AppSettings.Settings.Remove(key);
-            }
-            mConfig.AppSettings.Settings.Add(key, value);
+            // With keepOldValue, the new value is appended to the old one with a comma instead of
+            // replacing it.
+            var oldValue = mConfig.AppSettings.Settings[key];
+            mConfig.AppSettings.Settings.Remove(key);
+            mConfig.AppSettings.Settings.Add(key, keepOldValue && oldValue != null ? oldValue.Value + "," + value : value);
             try
             {
                 // A failed save is ignored, so the change may exist only in memory.
@@ -540,7 +538,11 @@ namespace Manina.Windows.Forms
             }
             if (start < fileName.Length)
             {
-                sb.Append(fileName.Substring(start, i - start).Trim());
+                var s = fileName.Substring(start, i - start).Trim();
+                // Plain text after the last tag counts as plain text too.
+                if (s != string.Empty && indexOfFirstTag < 0)
+                    indexOfFirstTag = tagCount;
+                sb.Append(s);
             }
 
             

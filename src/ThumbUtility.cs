@@ -1,5 +1,3 @@
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -15,8 +13,10 @@ namespace Manina.Windows.Forms
     class ThumbUtility
     {
         private const string CacheFolderName = ".gallery";
-        private const string ThumbFolder = @"\" + CacheFolderName + @"\thumb\";
-        private const string TempFolder = @"\" + CacheFolderName + @"\tmp\";
+        private static readonly string ThumbFolder = Path.DirectorySeparatorChar + CacheFolderName
+            + Path.DirectorySeparatorChar + "thumb" + Path.DirectorySeparatorChar;
+        private static readonly string TempFolder = Path.DirectorySeparatorChar + CacheFolderName
+            + Path.DirectorySeparatorChar + "tmp" + Path.DirectorySeparatorChar;
         private const int RatingPropertyItem = 18246;
 
         /// <summary>
@@ -138,15 +138,17 @@ namespace Manina.Windows.Forms
 
         public static string GetFilePath(string thumbPath)
         {
-            // This is the inverse of GetThumbPath. It drops the 4 characters of ".jpg" and removes
-            // "\.gallery\thumb\", which gives back C:\pics\a.zip.
-            return thumbPath.Substring(0, thumbPath.Length - 4).Replace(ThumbFolder, "");
+            // This is the inverse of GetThumbPath. It drops the 4 characters of ".jpg" and replaces
+            // "\.gallery\thumb\" with one separator, which gives back C:\pics\a.zip.
+            return thumbPath.Substring(0, thumbPath.Length - 4).Replace(ThumbFolder, Path.DirectorySeparatorChar.ToString());
         }
 
         public static string GetTempFolderPath(string filePath)
         {
-            // The result ends with a backslash, so callers append a file name directly.
-            return Path.GetDirectoryName(filePath) + TempFolder;
+            // The result ends with a directory separator, so callers append a file name directly.
+            // A file already in a temp folder, such as a nested archive, keeps that folder.
+            string folder = Path.GetDirectoryName(filePath) + Path.DirectorySeparatorChar;
+            return folder.EndsWith(TempFolder) ? folder : Path.GetDirectoryName(filePath) + TempFolder;
         }
     }
 }

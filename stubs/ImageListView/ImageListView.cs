@@ -72,12 +72,21 @@ namespace Manina.Windows.Forms
         internal void UpdateLayout()
         {
             Size itemSize = mRenderer.MeasureItem(View);
-            int rows = (mItems.Count + GetColumns(itemSize) - 1) / GetColumns(itemSize);
+            int columns = GetColumns(itemSize);
+            int rows = (mItems.Count + columns - 1) / columns;
             mScrollBar.LargeChange = Math.Max(1, ClientSize.Height);
             mScrollBar.SmallChange = itemSize.Height;
             mScrollBar.Maximum = Math.Max(0, rows * itemSize.Height - 1);
-            mScrollBar.Value = Math.Max(0, Math.Min(mScrollBar.Value, mScrollBar.Maximum - mScrollBar.LargeChange + 1));
+            ScrollTo(mScrollBar.Value);
             Invalidate();
+        }
+
+        /// <summary>
+        /// Scrolls to value, kept within the scroll range.
+        /// </summary>
+        private void ScrollTo(int value)
+        {
+            mScrollBar.Value = Math.Max(0, Math.Min(value, mScrollBar.Maximum - mScrollBar.LargeChange + 1));
         }
 
         private int GetColumns(Size itemSize)
@@ -190,8 +199,7 @@ namespace Manina.Windows.Forms
         protected override void OnMouseWheel(MouseEventArgs e)
         {
             base.OnMouseWheel(e);
-            int max = Math.Max(0, mScrollBar.Maximum - mScrollBar.LargeChange + 1);
-            mScrollBar.Value = Math.Max(0, Math.Min(max, mScrollBar.Value - e.Delta));
+            ScrollTo(mScrollBar.Value - e.Delta);
         }
 
         protected override void OnGotFocus(EventArgs e)

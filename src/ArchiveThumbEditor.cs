@@ -206,6 +206,7 @@ namespace Manina.Windows.Forms
                 IArchive archive = ArchiveFactory.Open(archivePath, readerOptions);
                 if (archive.IsSolid)
                 {
+                    archive.Dispose();
                     return null;
                 }
 
@@ -240,7 +241,18 @@ namespace Manina.Windows.Forms
                             {
                                 // whole is disposed before File.Delete because Image.FromFile
                                 // keeps the file locked while the image lives.
-                                Image whole = Image.FromFile(tempPath);
+                                Image whole;
+                                try
+                                {
+                                    whole = Image.FromFile(tempPath);
+                                }
+                                catch (OutOfMemoryException)
+                                {
+                                    // GDI+ throws this for an entry that is not a readable image,
+                                    // which gives no thumbnail, so the next entry is tried.
+                                    File.Delete(tempPath);
+                                    continue;
+                                }
                                 thumb = ThumbUtility.GetThumbnail(whole);
                                 whole.Dispose();
                                 File.Delete(tempPath);
@@ -286,7 +298,8 @@ namespace Manina.Windows.Forms
 
         /// <summary>
         /// Runs on a list click or the Space key. It extracts the selected image entry to a temp
-        /// file and previews a copy of it. Any exception closes the editor.
+        /// file and previews a copy of it. Without a selection it does nothing. Any exception
+        /// closes the editor.
         /// </summary>
         private void ReSampleThumb(object sender, EventArgs e)
         {
@@ -294,6 +307,8 @@ namespace Manina.Windows.Forms
             {
                 try
                 {
+                    // A click beside the entries or Space selects nothing, so nothing is previewed.
+                    if (this.archiveViewer.SelectedItem == null) { return; }
                     string entryKey = this.archiveViewer.SelectedItem.ToString();
                     string tempPath = ThumbUtility.GetTempFolderPath(mItem.FilePath) + mItem.FileName + " - "
                         + Path.GetFileName(entryKey);
@@ -396,7 +411,7 @@ namespace Manina.Windows.Forms
 
         /// <summary>
         /// Re-enables the parent before hiding, so activation can return to it. The preview is
-        /// disposed only if ReSampleThumb created it.
+        /// disposed only if ReSampleThumb created it, and the next item starts unresampled.
         /// </summary>
         private void CloseEditor()
         {
@@ -410,6 +425,7 @@ namespace Manina.Windows.Forms
                 thumbViewer.Image = null;
                 img.Dispose();
             }
+            mThumbResampled = false;
             if(mArchive != null)
             {
                 mArchive.Dispose();

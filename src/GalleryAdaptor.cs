@@ -153,11 +153,11 @@ namespace Manina.Windows.Forms {
                 
                 string description = descbuf.ToString().Trim();
 
-                // Three or more groups before the title count as metadata only when the first
-                // group ends in a digit, e.g. "[2019] [Band] [Live] Song" keeps eot 3. Otherwise
-                // eot drops to 1.
+                // Two or more groups before the title count as metadata only when the first
+                // group ends in a digit, e.g. "[2019] [Band] [Live] Song" keeps eot 3. Otherwise,
+                // also when part0 is empty, eot drops to 1.
                 if (eot > 1) {
-                    char test = part0[part0.Length - 1];
+                    char test = part0.LastOrDefault();
 
                     if (test < '0' || test > '9')
                         eot = 1;

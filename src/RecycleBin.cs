@@ -54,10 +54,8 @@ namespace Manina.Windows.Forms
                 // FOF_ALLOWUNDO is always added, which is what sends the file to the recycle bin
                 // instead of deleting it permanently.
                 shf.fFlags = FileOperationFlags.FOF_ALLOWUNDO | flags;
-                // The return code of SHFileOperation is ignored, so true means only that the call
-                // did not throw, not that the file was removed.
-                SHFileOperation(ref shf);
-                return true;
+                // SHFileOperation returns 0 only when the file was removed.
+                return SHFileOperation(ref shf) == 0;
             }
             catch (Exception x)
             {
@@ -87,8 +85,7 @@ namespace Manina.Windows.Forms
                 shf.wFunc = FileOperationType.FO_DELETE;
                 shf.pFrom = path + "\0\0";
                 shf.fFlags = flags;
-                SHFileOperation(ref shf);
-                return true;
+                return SHFileOperation(ref shf) == 0;
             }
             catch (Exception)
             {

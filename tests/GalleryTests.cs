@@ -14,6 +14,7 @@ namespace Gallery.Tests
         [InlineData("[2019] Song [Band] [Live].mp3", "Song", "2019", "Band / Live / 0MB / MP3")]
         [InlineData("Plain Song.mp3", "Plain Song", "", "0MB / MP3")]
         [InlineData("[Band Song.mp3", "", "Band Song", "0MB / MP3")]
+        [InlineData("[] [] Song.mp3", "Song", "", "0MB / MP3")]
         public void GetDetailsParsesTitleArtistAndDescriptionFromTheName(string name, string title, string artist, string description)
         {
             using (var folder = new TestFolder())

@@ -111,22 +111,22 @@ namespace Manina.Windows.Forms
         /// </summary>
         public static IEnumerable<GalleryTag> LoadFavLists(string dirPath, string type)
         {
-            string razorFavList;
+            string favListPath;
             switch (type)
             {
                 case "author":
-                    razorFavList = dirPath + "\\" + GalleryUtility.MyFavoriteArtistListFileName;
+                    favListPath = dirPath + "\\" + GalleryUtility.MyFavoriteArtistListFileName;
                     break;
                 case "title":
-                    razorFavList = dirPath + "\\" + GalleryUtility.MyFavoriteTitleListFileName;
+                    favListPath = dirPath + "\\" + GalleryUtility.MyFavoriteTitleListFileName;
                     break;
                 default:
                     throw new Exception ("Unknow record type: " + type);
             }
 
-            if (File.Exists(razorFavList))
+            if (File.Exists(favListPath))
             {
-                using (StreamReader reader = File.OpenText(razorFavList))
+                using (StreamReader reader = File.OpenText(favListPath))
                 {
                     string line;
                     while ((line = reader.ReadLine()) != null)
@@ -144,15 +144,15 @@ namespace Manina.Windows.Forms
         /// </summary>
         public static bool SaveFavLists(string dirPath, IEnumerable<GalleryTag> entries, string type)
         {
-            string razorFavList;
+            string favListPath;
             switch (type)
             {
                 case "author":
-                    razorFavList = dirPath + "\\" + GalleryUtility.MyFavoriteArtistListFileName;
+                    favListPath = dirPath + "\\" + GalleryUtility.MyFavoriteArtistListFileName;
                     break;
 
                 case "title":
-                    razorFavList = dirPath + "\\" + GalleryUtility.MyFavoriteTitleListFileName;
+                    favListPath = dirPath + "\\" + GalleryUtility.MyFavoriteTitleListFileName;
                     break;
                 
                 default:
@@ -161,11 +161,11 @@ namespace Manina.Windows.Forms
 
             try
             {
-                using (var writer = new StreamWriter(razorFavList))
+                using (var writer = new StreamWriter(favListPath))
                 {
-                    foreach (var dir in entries)
+                    foreach (var tag in entries)
                     {
-                        writer.WriteLine(dir.Save());
+                        writer.WriteLine(tag.Save());
                     }
                     return true;
                 }
@@ -333,9 +333,9 @@ namespace Manina.Windows.Forms
         {
             using (var writer = new StreamWriter(dirPath + "\\" + GalleryUtility.MyBookmarkFileName))
             {
-                foreach (var dir in entries)
+                foreach (var bookmark in entries)
                 {
-                    writer.WriteLine(dir);
+                    writer.WriteLine(bookmark);
                 }
                 return true;
             }

@@ -63,34 +63,34 @@ namespace Manina.Windows.Forms {
 
                 // Parse title
                 #region parse title
-                string folder = Path.GetFileName(path);
-                string on = Path.GetFileNameWithoutExtension(folder);
-                string ext = Path.GetExtension(folder);
+                string fileName = Path.GetFileName(path);
+                string name = Path.GetFileNameWithoutExtension(fileName);
+                string ext = Path.GetExtension(fileName);
 
                 string artist = string.Empty;
                 string part0 = string.Empty;
                 string title = "No title";
 
-                var titlebuf = new StringBuilder(on.Length);
-                var descbuf = new StringBuilder(on.Length);
+                var titlebuf = new StringBuilder(name.Length);
+                var descbuf = new StringBuilder(name.Length);
 
                 // Current scan position.
                 int p = 0;
                 // Start of the current segment.
                 int p0 = 0;
                 // Number of groups before the first title text.
-                int eot = -1;
+                int leadingGroupCount = -1;
                 // Number of bracketed groups.
                 int groupCount = 0;
 
-                for (; p < on.Length; p++) {
-                    if (on[p] == '(' || on[p] == '[') {
-                        title = on.Substring(p0, p - p0);
+                for (; p < name.Length; p++) {
+                    if (name[p] == '(' || name[p] == '[') {
+                        title = name.Substring(p0, p - p0);
 
                         if (!IsSpace(title)) {
-                            // eot records how many groups came before the first non-blank title
-                            // text. It stays -1 when the name holds no title text.
-                            if (eot < 0) eot = groupCount;
+                            // leadingGroupCount records how many groups came before the first
+                            // non-blank title text. It stays -1 when the name holds no title text.
+                            if (leadingGroupCount < 0) leadingGroupCount = groupCount;
                             titlebuf.Append(title);
                         }
 
@@ -98,16 +98,16 @@ namespace Manina.Windows.Forms {
 
                         // Counts nesting across both bracket kinds alike, so "(a]" also closes. An
                         // unclosed group runs to the end of the name.
-                        int stackc = 1;
-                        for (; stackc > 0 && p < on.Length; p++) {
-                            switch (on[p]) {
+                        int depth = 1;
+                        for (; depth > 0 && p < name.Length; p++) {
+                            switch (name[p]) {
                                 case '(':
                                 case '[':
-                                    stackc++;
+                                    depth++;
                                     break;
                                 case ')':
                                 case ']':
-                                    stackc--;
+                                    depth--;
                                     break;
                             }
                         }
@@ -115,20 +115,20 @@ namespace Manina.Windows.Forms {
                         // Steps back so p sits on the closing bracket. When no bracket closed the
                         // group, p stays at the end of the name, so the group keeps its last
                         // character.
-                        if (stackc == 0) p--;
+                        if (depth == 0) p--;
 
-                        string refpart = on.Substring(p0, p - p0).Trim();
+                        string groupText = name.Substring(p0, p - p0).Trim();
 
                         groupCount++;
 
                         // The first group fills part0, the second fills artist, and every later
                         // group is appended to the description.
                         if (part0 == string.Empty)
-                            part0 = refpart;
+                            part0 = groupText;
                         else if (artist == string.Empty)
-                            artist = refpart;
+                            artist = groupText;
                         else
-                            descbuf.Append(refpart).Append(" / ");
+                            descbuf.Append(groupText).Append(" / ");
 
                         // The outer loop's p++ then moves past the closing bracket, so scanning
                         // resumes right after the group.
@@ -136,10 +136,10 @@ namespace Manina.Windows.Forms {
                     }
                 }
 
-                if (p0 < on.Length) {
-                    title = on.Substring(p0, p - p0);
+                if (p0 < name.Length) {
+                    title = name.Substring(p0, p - p0);
                     if (!IsSpace(title)) {
-                        if (eot < 0) eot = groupCount;
+                        if (leadingGroupCount < 0) leadingGroupCount = groupCount;
                         titlebuf.Append(title);
                     }
                 }
@@ -154,19 +154,19 @@ namespace Manina.Windows.Forms {
                 string description = descbuf.ToString().Trim();
 
                 // Two or more groups before the title count as metadata only when the first
-                // group ends in a digit, e.g. "[2019] [Band] [Live] Song" keeps eot 3. Otherwise,
-                // also when part0 is empty, eot drops to 1.
-                if (eot > 1) {
-                    char test = part0.LastOrDefault();
+                // group ends in a digit, e.g. "[2019] [Band] [Live] Song" keeps leadingGroupCount 3.
+                // Otherwise, also when part0 is empty, leadingGroupCount drops to 1.
+                if (leadingGroupCount > 1) {
+                    char lastChar = part0.LastOrDefault();
 
-                    if (test < '0' || test > '9')
-                        eot = 1;
+                    if (lastChar < '0' || lastChar > '9')
+                        leadingGroupCount = 1;
                 }
 
                 // With at most one leading group, that group is the artist and the second group
                 // moves to the front of the description, e.g. "[Band] [Live] Song" gives artist
                 // "Band" and description "Live / 0MB / MP3".
-                if (eot <= 1) {
+                if (leadingGroupCount <= 1) {
                     if (artist != string.Empty)
                         description = artist + " / " + description;
 

@@ -43,7 +43,7 @@ namespace Manina.Windows.Forms
         /// <summary>
         /// Overwrite lets an extraction replace a leftover temp file of the same name.
         /// </summary>
-        internal static ExtractionOptions scOptions = new ExtractionOptions() { Overwrite = true };
+        internal static ExtractionOptions extractionOptions = new ExtractionOptions() { Overwrite = true };
         /// <summary>
         /// Every archive is opened with these options, so the entry-name encoding that GetThumb
         /// sets last stays in force for later opens.
@@ -174,8 +174,7 @@ namespace Manina.Windows.Forms
                     }
                 }
                 // Keys keep archive order here. The list box sorts them because Sorted is true.
-                string[] array = que.ToArray();
-                e.Result = array;
+                e.Result = que.ToArray();
             }
             catch (Exception exp)
             {
@@ -236,7 +235,7 @@ namespace Manina.Windows.Forms
                                 + fileName + " - " + Path.GetFileName(key);
                             // The temp name is prefixed with the archive's file name, so images
                             // from different archives in one folder do not collide.
-                            entry.WriteToFile(tempPath, scOptions);
+                            entry.WriteToFile(tempPath, extractionOptions);
                             if (File.Exists(tempPath))
                             {
                                 // whole is disposed before File.Delete because Image.FromFile
@@ -269,7 +268,7 @@ namespace Manina.Windows.Forms
                             // extract an archive
                             string tempPath = ThumbUtility.GetTempFolderPath(archivePath)
                                 + Path.GetFileName(key);
-                            entry.WriteToFile(tempPath, scOptions);
+                            entry.WriteToFile(tempPath, extractionOptions);
                             if (File.Exists(tempPath))
                             {
                                 thumb = GetThumb(tempPath);
@@ -325,7 +324,7 @@ namespace Manina.Windows.Forms
                     {
                         if (!entry.IsDirectory && entry.Key == entryKey)
                         {
-                            entry.WriteToFile(tempPath, scOptions);
+                            entry.WriteToFile(tempPath, extractionOptions);
                             break;
                         }
                     }

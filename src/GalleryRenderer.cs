@@ -68,12 +68,12 @@ namespace Manina.Windows.Forms
             int captionHeight = CaptionFont.Height;
             // Same 5.8-caption text height as MeasureItem; with a 16 px caption this gives 92 px.
             int textHeight = (int)(5.8f * captionHeight);
-            // Free vertical space left when the thumbnail is taller than the text; the cast and
-            // the integer division truncate, e.g. (120 - 92) / 2 = 14.
-            float release = (int)(Math.Max(ImageListView.ThumbnailSize.Height, textHeight) - textHeight) / 2;
+            // Free vertical space left when the thumbnail is taller than the text; the integer
+            // division truncates, e.g. (120 - 92) / 2 = 14.
+            float freeSpace = (Math.Max(ImageListView.ThumbnailSize.Height, textHeight) - textHeight) / 2;
 
             return new RectangleF(2 * mItemPadding.Width + ImageListView.ThumbnailSize.Width, 
-                mItemPadding.Height + release + (float)captionHeight * 6.5f, mTileWidth, captionHeight);
+                mItemPadding.Height + freeSpace + captionHeight * 6.5f, mTileWidth, captionHeight);
 
         }
 
@@ -165,9 +165,9 @@ namespace Manina.Windows.Forms
                 // Splits the free space: up to one caption height (h1) goes between artist and
                 // title, and the rest (h2) goes above the artist. This keeps the text block
                 // vertically centered beside the thumbnail.
-                float release = (Math.Max(ImageListView.ThumbnailSize.Height, mTextHeight) - mTextHeight) / 2;
-                float h1 = Math.Min(release, captionHeight);
-                float h2 = release - h1;
+                float freeSpace = (Math.Max(ImageListView.ThumbnailSize.Height, mTextHeight) - mTextHeight) / 2;
+                float h1 = Math.Min(freeSpace, captionHeight);
+                float h2 = freeSpace - h1;
 
                 using (StringFormat sf = new StringFormat())
                 {

@@ -65,9 +65,9 @@ namespace Manina.Windows.Forms
         {
             if (n <= 9)
             {
-                return (char) (n + 0x30);
+                return (char) (n + '0');
             }
-            return (char) ((n - 10) + 0x41);
+            return (char) ((n - 10) + 'A');
         }
 
         private static byte[] UrlEncode(byte[] bytes, int offset, int count)
@@ -114,11 +114,11 @@ namespace Manina.Windows.Forms
                 }
                 else if (ch == ' ')
                 {
-                    encoded[pos++] = 0x2b;
+                    encoded[pos++] = (byte) '+';
                 }
                 else
                 {
-                    encoded[pos++] = 0x25;
+                    encoded[pos++] = (byte) '%';
                     encoded[pos++] = (byte) IntToHex((value >> 4) & 15);
                     encoded[pos++] = (byte) IntToHex(value & 15);
                 }

@@ -48,8 +48,7 @@ namespace Manina.Windows.Forms
         /// <returns></returns>
         public static bool IsImageFile(string fileName)
         {
-            string extension;
-            extension = Path.GetExtension(fileName);
+            string extension = Path.GetExtension(fileName);
             if (extension == null)
             {
                 return false;
